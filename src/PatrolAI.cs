@@ -109,9 +109,8 @@ namespace JalriTec
                 // Check if index has invalid object.
                 if (waypoints[m_CurrentWaypointIndex] == null)
                 {
-                    // Steps past a waypoint destroyed after initialize; the range check above logs
-                    // and returns on the following frame if this runs past the end.
-                    m_CurrentWaypointIndex++;
+                    // Steps past a waypoint destroyed after initialize, wrapping to 0 as below.
+                    m_CurrentWaypointIndex = (m_CurrentWaypointIndex + 1) % waypoints.Length;
                     return;
                 }
                 m_CurrentDest = waypoints[m_CurrentWaypointIndex].position;
