@@ -166,7 +166,7 @@ namespace UnityEngine
         public GameObject(string name)
         {
             this.name = name;
-            transform = new Transform { gameObject = this, name = name };
+            transform = new Transform { gameObject = this };
             Host.s_Scene.Add(this);
         }
 
@@ -201,11 +201,6 @@ namespace UnityEngine
             m_Components.Add(component);
             return component;
         }
-
-        public T GetComponent<T>()
-        {
-            return m_Components.OfType<T>().FirstOrDefault();
-        }
     }
 
     public class Component : Object
@@ -215,7 +210,7 @@ namespace UnityEngine
 
         public T GetComponent<T>()
         {
-            return gameObject.GetComponent<T>();
+            return gameObject.m_Components.OfType<T>().FirstOrDefault();
         }
     }
 
@@ -265,8 +260,8 @@ namespace UnityEngine
             }
         }
 
-        // The scripts declare their messages private, so they are found by reflection, from the
-        // script's own type down to its first base class that has one.
+        // The scripts declare their messages private, so each is found by reflection, on the
+        // script's own type or else on the nearest base class that declares it.
         private static void Send(MonoBehaviour behaviour, string message)
         {
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
