@@ -98,10 +98,9 @@ namespace JalriTec
                         case ObstacleType.Sphere:
                             Vector3 centerBaseVector = o.transform.position - origin;
                             normal = centerBaseVector.normalized;
-                            // Only half the radius is subtracted, so the contact point sits
-                            // between the center and the surface; a radius of 2 moves it 1 unit
+                            // The contact point is on the surface, a radius from the center
                             // toward the avoider.
-                            Vector3 closestVectorPoint = o.transform.position - normal * (o.radius * 0.5f);
+                            Vector3 closestVectorPoint = o.transform.position - normal * o.radius;
                             target2carVec = closestVectorPoint - origin;
                             sqrLen = target2carVec.sqrMagnitude;
                             break;

@@ -99,9 +99,9 @@ namespace JalriTec.Tests
         }
 
         [Fact]
-        public void SphereObstaclePushesFromHalfItsRadiusBeforeItsCenter()
+        public void SphereObstaclePushesFromItsSurface()
         {
-            AddObstacle(ObstacleType.Sphere, new Vector3(0, 0, 2.5f)).radius = 2.0f;
+            AddObstacle(ObstacleType.Sphere, new Vector3(0, 0, 3.5f)).radius = 2.0f;
             Register();
             AssertClose(new Vector3(0, 0, 0.482f), Avoid(false));
         }
