@@ -80,20 +80,20 @@ namespace JalriTec
                 if (o && !(avoider.ownObstacle == o) && o.enabled && o.gameObject.activeInHierarchy) // enabled
                 {
                     //for finding closest normal
-                    Vector3 target2carVec;
+                    Vector3 toObstacleVec;
                     Vector3 normal;
                     float sqrLen;
                     switch (o.obstacleType)
                     {
                         case ObstacleType.Point:
-                            target2carVec = o.transform.position - origin;
-                            normal = target2carVec.normalized;
-                            sqrLen = target2carVec.sqrMagnitude;
+                            toObstacleVec = o.transform.position - origin;
+                            normal = toObstacleVec.normalized;
+                            sqrLen = toObstacleVec.sqrMagnitude;
                             break;
                         case ObstacleType.Line:
-                            target2carVec = MathUtils.GetClosestPoint2Line(o.pointA.position, o.pointB.position, ref origin) - origin;
-                            normal = target2carVec.normalized;
-                            sqrLen = target2carVec.sqrMagnitude;
+                            toObstacleVec = MathUtils.GetClosestPoint2Line(o.pointA.position, o.pointB.position, ref origin) - origin;
+                            normal = toObstacleVec.normalized;
+                            sqrLen = toObstacleVec.sqrMagnitude;
                             break;
                         case ObstacleType.Sphere:
                             Vector3 centerBaseVector = o.transform.position - origin;
@@ -101,19 +101,19 @@ namespace JalriTec
                             // The contact point is on the surface, a radius from the center
                             // toward the avoider.
                             Vector3 closestVectorPoint = o.transform.position - normal * o.radius;
-                            target2carVec = closestVectorPoint - origin;
-                            sqrLen = target2carVec.sqrMagnitude;
+                            toObstacleVec = closestVectorPoint - origin;
+                            sqrLen = toObstacleVec.sqrMagnitude;
                             break;
                         default:
-                            target2carVec = o.transform.position - origin;
-                            normal = target2carVec.normalized;
-                            sqrLen = target2carVec.sqrMagnitude;
+                            toObstacleVec = o.transform.position - origin;
+                            normal = toObstacleVec.normalized;
+                            sqrLen = toObstacleVec.sqrMagnitude;
                             break;
                     }
 
                     if (sqrLen < avoidanceDistanceSquare && Vector3.Angle(direction, normal) < avoidanceAngle)
                     {
-                        Debug.DrawLine(origin, origin + target2carVec, Color.green);
+                        Debug.DrawLine(origin, origin + toObstacleVec, Color.green);
                         //Direction being reflected at the normal of the surface and find the vector after bouncing off.
                         //from the vector direction, reflect the normal of the object
                         Vector3 reflectVec = Vector3.Reflect(direction, normal);
@@ -133,13 +133,13 @@ namespace JalriTec
             NavMeshHit hit;
             if (includeNavMesh && NavMesh.FindClosestEdge(origin, out hit, walkArea))
             {
-                // hit.distance is a plain distance, not a squared one, and it is compared against
-                // a fixed 1-unit range instead of avoidanceDistance.
-                float sqrLen = hit.distance;
-                Vector3 normal = -hit.normal;        //inverse == target2carVec
-                if (sqrLen < 1.0f && Vector3.Angle(direction, normal) < avoidanceAngle)
+                // hit.distance is compared against a fixed 1-unit range instead of
+                // avoidanceDistance.
+                float edgeDistance = hit.distance;
+                Vector3 normal = -hit.normal;        //inverse == toObstacleVec
+                if (edgeDistance < 1.0f && Vector3.Angle(direction, normal) < avoidanceAngle)
                 {
-                    float forceAmount = Mathf.Clamp01(sqrLen / 1.0f);
+                    float forceAmount = Mathf.Clamp01(edgeDistance / 1.0f);
                     forceAmount = 1.0f - Mathf.Pow(forceAmount, avoidancePower);
                     forceAmount *= avoidanceStrength;
                     // Subtracting along the inverted edge normal pushes the avoider back toward
