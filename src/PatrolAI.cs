@@ -134,8 +134,6 @@ namespace JalriTec
             _calculate_path(ref moveDirection);
 
 
-            float speed = moveSpeed;
-
             //------------- For Obstacle Avoidance AI --------------
             _add_local_avoidance(ref moveDirection);
 
@@ -143,7 +141,7 @@ namespace JalriTec
             //--------------------------------
             //move with the adjusted vector3 force.
             moveDirection.Normalize();
-            moveDirection *= speed;
+            moveDirection *= moveSpeed;
             character.Move(moveDirection, false, false);
          }
 
@@ -184,8 +182,7 @@ namespace JalriTec
             m_PathDistance = 0.0f;
             for (int i = 0; i < m_path.corners.Length - 1; i++)
             {
-                float temp_distance = Vector3.Distance(m_path.corners[i], m_path.corners[i + 1]);
-                m_PathDistance += temp_distance;
+                m_PathDistance += Vector3.Distance(m_path.corners[i], m_path.corners[i + 1]);
             }
 
             //set the end target after reaching the waypoint distance.
@@ -230,10 +227,10 @@ namespace JalriTec
             get;
             private set;
         }
-        Transform IAvoider.transform { get { return transform; } }
         /// <summary>
         /// The explicit transform property satisfies IAvoider with the component's own Transform.
         /// </summary>
+        Transform IAvoider.transform { get { return transform; } }
         public float avoidanceDistance { get { return m_AvoidanceDistance; } set { m_AvoidanceDistance = value; } }
         public float avoidanceAngle { get { return m_AvoidanceAngle; } set { m_AvoidanceAngle = value; } }
         public float avoidanceStrength { get { return m_AvoidanceStrength; } set { m_AvoidanceStrength = value; } }
